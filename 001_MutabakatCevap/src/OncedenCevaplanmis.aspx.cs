@@ -1,0 +1,148 @@
+using MutabakatDAL.Helpers;
+using System;
+using System.Configuration;
+using System.Data.SqlClient;
+using System.Web.UI;
+
+namespace MutabakatCevap
+{
+    public partial class OncedenCevaplanmis : Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            string carikod = "";
+            string tarih = "";
+            string cevaplayan = "";
+            string durum = "";
+            string prm1;
+            string prm2;
+            string guid = "";
+            string server_ = "";
+            string sirket_ = "";
+            try
+            {
+                server_ = Session["server"]?.ToString();
+                if (string.IsNullOrWhiteSpace(server_))
+                {
+                    Log.Instance.Yaz("OncedenCevaplanmisserver okunamadı.");
+                }
+                sirket_ = Session["sirket"]?.ToString();
+                if (string.IsNullOrWhiteSpace(sirket_))
+                {
+                    Log.Instance.Yaz("OncedenCevaplanmissirket okunamadı.");
+                }
+                prm1 = ConfigurationManager.AppSettings["prm1"].ToString();
+                if (string.IsNullOrWhiteSpace(prm1))
+                {
+                    Log.Instance.Yaz("prm1 okunamadı.");
+                }
+                prm2 = ConfigurationManager.AppSettings["prm2"].ToString();
+                if (string.IsNullOrWhiteSpace(prm2))
+                {
+                    Log.Instance.Yaz("prm2 okunamadı.");
+                }
+                guid = Session["GuidId"]?.ToString() ?? "";
+                if (string.IsNullOrWhiteSpace(guid))
+                {
+                    Log.Instance.Yaz("guid okunamadı.");
+                }
+
+                string connstr = "Persist Security Info=True;" +
+                                "User ID=" + prm1 + ";" +
+                                "password=" + prm2 + ";" +
+                                "Initial Catalog=" + sirket_ + ";" +
+                                "Data Source=" + server_ + ";" +
+                                "Current Language=Turkish;" +
+                                "Packet Size=4096";
+                using (SqlConnection conn = new SqlConnection(connstr))
+                {
+                    try
+                    {
+                        conn.Open();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Instance.Yaz("Connect olamadı.", ex);
+                    }
+                    try
+                    {
+                        using (SqlCommand query = new SqlCommand("select [CariAdi] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
+                        {
+                            query.Parameters.AddWithValue("@Guid", guid);
+                            carikod = (string)query.ExecuteScalar();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Instance.Yaz("Ünvan okunamadı.", ex);
+                    }
+
+                    try
+                    {
+                        using (SqlCommand query = new SqlCommand("select [CevaplananTarih] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
+                        {
+                            query.Parameters.AddWithValue("@Guid", guid);
+                            tarih = ((DateTime)query.ExecuteScalar()).ToShortDateString();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Instance.Yaz("Tarih okunamadı.");
+                    }
+
+                    try
+                    {
+                        using (SqlCommand query = new SqlCommand("select [Cevaplayan] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
+                        {
+                            query.Parameters.AddWithValue("@Guid", guid);
+                            cevaplayan = (string)query.ExecuteScalar();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Instance.Yaz("Cevaplayan okunamadı.");
+                    }
+                    try
+                    {
+                        using (SqlCommand query = new SqlCommand("select [Durumu] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
+                        {
+                            query.Parameters.AddWithValue("@Guid", guid);
+                            durum = (string)query.ExecuteScalar();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Instance.Yaz("Durum okunamadı.");
+                    }
+
+                    conn.Dispose();
+                    if (string.IsNullOrWhiteSpace(carikod) &&
+                        string.IsNullOrWhiteSpace(tarih) &&
+                        string.IsNullOrWhiteSpace(cevaplayan) &&
+                        string.IsNullOrWhiteSpace(durum))
+                    {
+                        lblFirmaUnvani.Text = "Bilgiler okunamadı. Firma ile iletişime geçiniz.";
+                    }
+                    else
+                    {
+                        lblFirmaUnvani.Text = "Sayın : " + carikod;
+                        lblSatir1.Text = tarih + " tarihinde " + cevaplayan + " tarafından ilgili mutabakat formu cevaplanmıştır.";
+                        lblSatir2.Text = "Kayıtlarımızda ilgili mutabakat " + durum + " olarak izlenmektedir.";
+                        lblBaBelgeSayisi.Text = "Durumu hakkında sorunuz veya itirazınız var ise ";
+                        lblBaBelgeTutari.Text = "Firmamız Muhasebe departmanı ile irtibata geçebilirsiniz.";
+                        lblBsBelgeSayisi.Text = "Online mutabakat sistemini tercih ettiğiniz için teşekkür ederiz.";
+                        lblBsBelgeTutari.Text = "Saygılarımızla.";
+                    }
+                }
+            }
+
+            catch (Exception ex)
+            {
+                lblFirmaUnvani.Text = "Bir hata oluştu, Firma ile iletişime geçiniz.";
+                Log.Instance.Yaz(ex);
+            }
+
+            
+        }
+    }
+}

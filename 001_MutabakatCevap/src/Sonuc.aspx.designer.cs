@@ -1,0 +1,14 @@
+namespace MutabakatCevap
+{
+    public partial class Sonuc
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::System.Web.UI.WebControls.Label lblFirmaUnvani;
+        protected global::System.Web.UI.WebControls.Label lblSatir1;
+        protected global::System.Web.UI.WebControls.Label lblSatir2;
+        protected global::System.Web.UI.WebControls.Label lblBaBelgeSayisi;
+        protected global::System.Web.UI.WebControls.Label lblBaBelgeTutari;
+        protected global::System.Web.UI.WebControls.Label lblBsBelgeSayisi;
+        protected global::System.Web.UI.WebControls.Label lblBsBelgeTutari;
+    }
+}

@@ -1,0 +1,14 @@
+using System.ComponentModel;
+
+namespace MutabakatDAL.Helpers
+{
+    public enum ParametreList
+    {
+        //Uygulama genel parametreleri
+        [Description("Netsis üzerinde carilerinizi birbirine bağlar iseniz Mutabakat üzerinde kayıtlar tek satırda görünür.")]
+        [DefaultValue("0")]
+        ce_BagliCarileriTekGoster = 1000,
+    };
+
+
+}
