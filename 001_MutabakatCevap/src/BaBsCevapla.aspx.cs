@@ -85,7 +85,7 @@ namespace MutabakatCevap
                     // or null).
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [Tarih] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [Tarih] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             tarih = ((DateTime)comm.ExecuteScalar()).ToString("dd.MM.yyyy");
@@ -97,7 +97,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [CariAdi] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [CariAdi] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             cariadi = (string)comm.ExecuteScalar();
@@ -109,7 +109,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [BaBelgeAdet] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [BaBelgeAdet] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             babelgeadet = (int)comm.ExecuteScalar();
@@ -121,7 +121,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [BaTutar] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [BaTutar] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             batutar = (decimal)comm.ExecuteScalar();
@@ -133,7 +133,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [BsBelgeAdet] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [BsBelgeAdet] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             bsbelgeadet = (int)comm.ExecuteScalar();
@@ -145,7 +145,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [BsTutar] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [BsTutar] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             bstutar = (decimal)comm.ExecuteScalar();
@@ -157,7 +157,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [BaBsBaslangicTarihi] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [BaBsBaslangicTarihi] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             // A NULL or missing date leaves this null, which drops the date range
@@ -171,7 +171,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [BaBsBitisTarihi] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [BaBsBitisTarihi] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             babsbitis = (DateTime?)comm.ExecuteScalar();
@@ -183,7 +183,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select [SubeKodu] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select [SubeKodu] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             subekodu = (int)comm.ExecuteScalar();
@@ -197,7 +197,7 @@ namespace MutabakatCevap
                     {
                         // Mail settings for the branch, taken from the first row read. With no
                         // row, every setting keeps its default.
-                        using (SqlCommand cmd = new SqlCommand("SELECT * FROM _Brk_Mutabakat_Parametreler WHERE SubeKodu = @SubeKodu", conn))
+                        using (SqlCommand cmd = new SqlCommand("SELECT * FROM _Lannezo_Mutabakat_Parametreler WHERE SubeKodu = @SubeKodu", conn))
                         {
                             cmd.Parameters.AddWithValue("@SubeKodu", subekodu);
                             using (SqlDataReader oku = cmd.ExecuteReader())
@@ -294,7 +294,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select * from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select * from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             using (SqlDataReader oku = comm.ExecuteReader())
@@ -332,7 +332,7 @@ namespace MutabakatCevap
                         Response.Redirect("OncedenCevaplanmis.aspx", true);
                     }
 
-                    using (SqlCommand komut = new SqlCommand("UPDATE _Brk_Mutabakat_Log SET [Durumu]=@Durumu ," + "[Cevaplayan]=@Cevaplayan ,[CevapAciklama]=@CevapAciklama ,[CevaplananTarih]=@CevaplananTarih ,[CevaplayanIP]=@CevaplayanIP where Guid=@Guid", conn))
+                    using (SqlCommand komut = new SqlCommand("UPDATE _Lannezo_Mutabakat_Log SET [Durumu]=@Durumu ," + "[Cevaplayan]=@Cevaplayan ,[CevapAciklama]=@CevapAciklama ,[CevaplananTarih]=@CevaplananTarih ,[CevaplayanIP]=@CevaplayanIP where Guid=@Guid", conn))
                     {
                         komut.Parameters.AddWithValue("@Durumu", "Onaylandi");
                         komut.Parameters.AddWithValue("@Cevaplayan", txtCevaplayan.Text);
@@ -425,7 +425,7 @@ namespace MutabakatCevap
 
                     try
                     {
-                        using (SqlCommand comm = new SqlCommand("select * from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                        using (SqlCommand comm = new SqlCommand("select * from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                             using (SqlDataReader oku = comm.ExecuteReader())
@@ -451,7 +451,7 @@ namespace MutabakatCevap
                         Response.Redirect("OncedenCevaplanmis.aspx", true);
                     }
 
-                    using (SqlCommand komut = new SqlCommand("UPDATE _Brk_Mutabakat_Log SET [Durumu]=@Durumu ," + "[Cevaplayan]=@Cevaplayan ,[CevapAciklama]=@CevapAciklama ,[CevaplananTarih]=@CevaplananTarih ,[CevaplayanIP]=@CevaplayanIP where Guid=@Guid", conn))
+                    using (SqlCommand komut = new SqlCommand("UPDATE _Lannezo_Mutabakat_Log SET [Durumu]=@Durumu ," + "[Cevaplayan]=@Cevaplayan ,[CevapAciklama]=@CevapAciklama ,[CevaplananTarih]=@CevaplananTarih ,[CevaplayanIP]=@CevaplayanIP where Guid=@Guid", conn))
                     {
                         komut.Parameters.AddWithValue("@Durumu", "Reddedildi");
                         komut.Parameters.AddWithValue("@Cevaplayan", txtCevaplayan.Text);
@@ -526,7 +526,7 @@ namespace MutabakatCevap
 
                 try
                 {
-                    using (SqlCommand comm = new SqlCommand("select [SubeKodu] from [_Brk_Mutabakat_Log]  where Guid=@Guid", conn))
+                    using (SqlCommand comm = new SqlCommand("select [SubeKodu] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                     {
                         comm.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
                         subekodu = (int)comm.ExecuteScalar();
@@ -538,7 +538,7 @@ namespace MutabakatCevap
 
                 try
                 {
-                    using (SqlCommand cmd = new SqlCommand("SELECT * FROM _Brk_Mutabakat_Parametreler WHERE SubeKodu = @SubeKodu", conn))
+                    using (SqlCommand cmd = new SqlCommand("SELECT * FROM _Lannezo_Mutabakat_Parametreler WHERE SubeKodu = @SubeKodu", conn))
                     {
                         cmd.Parameters.AddWithValue("@SubeKodu", subekodu);
                         using (SqlDataReader oku = cmd.ExecuteReader())

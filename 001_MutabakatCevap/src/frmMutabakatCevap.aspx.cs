@@ -60,7 +60,7 @@ namespace MutabakatCevap
                 using (SqlConnection con = new SqlConnection(constring))
                 {
                     con.Open();
-                    using (SqlCommand cmd = new SqlCommand("select [Durumu] from [_Brk_Mutabakat_Log]  where Guid=@Guid", con))
+                    using (SqlCommand cmd = new SqlCommand("select [Durumu] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", con))
                     {
                         cmd.Parameters.AddWithValue("@Guid", (object)GuidId ?? DBNull.Value);
                         Durum = (string)cmd.ExecuteScalar();
@@ -86,7 +86,7 @@ namespace MutabakatCevap
                     using (SqlConnection con = new SqlConnection(constring))
                     {
                         con.Open();
-                        using (SqlCommand cmd = new SqlCommand("select [Tur] from [_Brk_Mutabakat_Log]  where Guid=@Guid", con))
+                        using (SqlCommand cmd = new SqlCommand("select [Tur] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", con))
                         {
                             cmd.Parameters.AddWithValue("@Guid", (object)GuidId ?? DBNull.Value);
                             Tur = (string)cmd.ExecuteScalar();
