@@ -372,7 +372,7 @@ namespace MutabakatCevap
                             string emailAddress = string.IsNullOrWhiteSpace(txtFirmaMailKullaniciAdi) ? txtFirmaMailHesapAdi : txtFirmaMailKullaniciAdi;
 
                             MutabakatDAL.CtClass.MailSendStatus mailstatus = Methods.MailGonder(logoMailBaslik, logoMailIcerik, txtCevapMailHesapAdi, host,
-                                port, enableSSL, txtFirmaMailHesapAdi, txtFirmaMailHesapSifresi, txtFirmaMailHesapAdi, gonderenBaslik, logoMailCevap);
+                                port, enableSSL, emailAddress, txtFirmaMailHesapSifresi, txtFirmaMailHesapAdi, gonderenBaslik, logoMailCevap);
 
                             // A failed send is only logged. The answer is already saved and the
                             // user is still redirected.

@@ -328,7 +328,7 @@ namespace MutabakatCevap
 
                             string konusu = "Cari Hesap Mutabakatı Onaylandı";
                             var username = string.IsNullOrWhiteSpace(txtFirmaMailKullaniciAdi) ? txtFirmaMailHesapAdi : txtFirmaMailKullaniciAdi;
-                            var mailStatus = Methods.MailGonder(konusu, mesajinnen, txtCevapMailHesapAdi, host, port, enableSSL, txtFirmaMailHesapAdi, txtFirmaMailHesapSifresi, txtFirmaMailHesapAdi, gonderenBaslik, pdf);
+                            var mailStatus = Methods.MailGonder(konusu, mesajinnen, txtCevapMailHesapAdi, host, port, enableSSL, username, txtFirmaMailHesapSifresi, txtFirmaMailHesapAdi, gonderenBaslik, pdf);
                             if (!mailStatus.Durum)
                             {
                                 Log.Instance.Yaz(mailStatus.Detay);
