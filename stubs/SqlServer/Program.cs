@@ -96,7 +96,7 @@ namespace SqlServerStandIn
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
             }
             finally
