@@ -28,7 +28,7 @@ namespace MutabakatCevap.Tests
     {
         public readonly string Kok, WebKoku, Veri, Posta;
         public readonly int WebPort, SqlPort, SmtpPort;
-        readonly string calisma, prm1, prm2;
+        readonly string prm1, prm2;
         readonly Process surec;
         int sayac;
 
@@ -43,7 +43,7 @@ namespace MutabakatCevap.Tests
             XElement[] ayarlar = XDocument.Load(Path.Combine(WebKoku, "Web.config")).Descendants("add").ToArray();
             prm1 = ayarlar.First(a => (string)a.Attribute("key") == "prm1").Attribute("value").Value;
             prm2 = ayarlar.First(a => (string)a.Attribute("key") == "prm2").Attribute("value").Value;
-            calisma = Path.Combine(Path.GetTempPath(), "mutabakat-test-" + Guid.NewGuid().ToString("N"));
+            string calisma = Path.Combine(Path.GetTempPath(), "mutabakat-test-" + Guid.NewGuid().ToString("N"));
             Veri = Path.Combine(calisma, "veri");
             Posta = Path.Combine(calisma, "posta");
             WebPort = BosPort();
