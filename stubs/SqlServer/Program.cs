@@ -136,7 +136,7 @@ namespace SqlServerStandIn
                 Gonder(y.Bayt());
                 return false;
             }
-            baglanti = new SqliteConnection("Data Source=" + dosya + ";Version=3;");
+            baglanti = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = dosya, Version = 3 }.ConnectionString);
             baglanti.Open();
 
             Yazici ack = new Yazici();
