@@ -43,8 +43,8 @@ namespace MutabakatCevap
 
         /// <summary>
         /// Shows the reconciliation identified by Session["GuidId"]. Session must also hold
-        /// "sirket" (the database) and "server". A missing key throws NullReferenceException, which
-        /// the SqlException handler does not catch.
+        /// "sirket" (the database) and "server". Without them (an expired session) the connection
+        /// fails and the page renders with default values.
         /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
@@ -63,8 +63,9 @@ namespace MutabakatCevap
                 prm1 = ConfigurationManager.AppSettings["prm1"].ToString();
                 prm2 = ConfigurationManager.AppSettings["prm2"].ToString();
 
-                string connStr = "Persist Security Info=True;User ID=" + prm1 + ";password=" + prm2 + ";Initial Catalog=" +
-                    Session["sirket"].ToString() + ";Data Source=" + Session["server"].ToString() + ";Current Language=Turkish;Packet Size=4096";
+                string connStr = new SqlConnectionStringBuilder { PersistSecurityInfo = true, UserID = prm1, Password = prm2,
+                    InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty, DataSource = Session["server"]?.ToString() ?? string.Empty,
+                    CurrentLanguage = "Turkish", PacketSize = 4096 }.ConnectionString;
 
                 using (SqlConnection conn = new SqlConnection(connStr))
                 {
@@ -278,8 +279,9 @@ namespace MutabakatCevap
             try
             {
 
-                string connStr = "Persist Security Info=True;User ID=" + prm1 + ";password=" + prm2 + ";Initial Catalog=" +
-                    Session["sirket"].ToString() + ";Data Source=" + Session["server"].ToString() + ";Current Language=Turkish;Packet Size=4096";
+                string connStr = new SqlConnectionStringBuilder { PersistSecurityInfo = true, UserID = prm1, Password = prm2,
+                    InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty, DataSource = Session["server"]?.ToString() ?? string.Empty,
+                    CurrentLanguage = "Turkish", PacketSize = 4096 }.ConnectionString;
 
                 using (SqlConnection conn = new SqlConnection(connStr))
                 {
@@ -318,8 +320,9 @@ namespace MutabakatCevap
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Log.Instance.Yaz(ex);
                     }
 
                     // Only a reconciliation still at "Mail Gonderildi" can be answered. An
@@ -409,8 +412,9 @@ namespace MutabakatCevap
             try
             {
 
-                string connStr = "Persist Security Info=True;User ID=" + prm1 + ";password=" + prm2 + ";Initial Catalog=" +
-                    Session["sirket"].ToString() + ";Data Source=" + Session["server"].ToString() + ";Current Language=Turkish;Packet Size=4096";
+                string connStr = new SqlConnectionStringBuilder { PersistSecurityInfo = true, UserID = prm1, Password = prm2,
+                    InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty, DataSource = Session["server"]?.ToString() ?? string.Empty,
+                    CurrentLanguage = "Turkish", PacketSize = 4096 }.ConnectionString;
 
                 using (SqlConnection conn = new SqlConnection(connStr))
                 {
@@ -442,8 +446,9 @@ namespace MutabakatCevap
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Log.Instance.Yaz(ex);
                     }
 
                     if (durumu != "Mail Gonderildi")
@@ -502,8 +507,9 @@ namespace MutabakatCevap
         /// </summary>
         protected void MailYolla(string baslik, string icerik, Attachment ek = null)
         {
-            string connStr = "Persist Security Info=True;User ID=" + prm1 + ";password=" + prm2 + ";Initial Catalog=" +
-                    Session["sirket"].ToString() + ";Data Source=" + Session["server"].ToString() + ";Current Language=Turkish;Packet Size=4096";
+            string connStr = new SqlConnectionStringBuilder { PersistSecurityInfo = true, UserID = prm1, Password = prm2,
+                    InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty, DataSource = Session["server"]?.ToString() ?? string.Empty,
+                    CurrentLanguage = "Turkish", PacketSize = 4096 }.ConnectionString;
 
             using (SqlConnection conn = new SqlConnection(connStr))
             {
@@ -532,8 +538,9 @@ namespace MutabakatCevap
                         subekodu = (int)comm.ExecuteScalar();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Log.Instance.Yaz(ex);
                 }
 
                 try
@@ -556,33 +563,39 @@ namespace MutabakatCevap
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Log.Instance.Yaz(ex);
                 }
 
                 try
                 {
-                    SmtpClient client = new SmtpClient();
-                    client.Host = host;
-                    client.Port = port;
-                    client.EnableSsl = enableSSL;
-                    client.DeliveryMethod = SmtpDeliveryMethod.Network;
-                    client.UseDefaultCredentials = false;
-                    client.Credentials = new NetworkCredential(txtFirmaMailHesapAdi, txtFirmaMailHesapSifresi);
-                    // An empty sender or recipient address throws here, as does port 0 at Send.
-                    // Both are caught below.
-                    MailMessage mail = new MailMessage(txtFirmaMailHesapAdi, txtCevapMailHesapAdi);
-                    mail.Subject = baslik;
-                    mail.IsBodyHtml = true;
-                    mail.Body = icerik;
-                    if (ek != null)
+                    using (SmtpClient client = new SmtpClient())
                     {
-                        mail.Attachments.Add(ek);
+                        client.Host = host;
+                        client.Port = port;
+                        client.EnableSsl = enableSSL;
+                        client.DeliveryMethod = SmtpDeliveryMethod.Network;
+                        client.UseDefaultCredentials = false;
+                        client.Credentials = new NetworkCredential(txtFirmaMailHesapAdi, txtFirmaMailHesapSifresi);
+                        // An empty sender or recipient address throws here, as does port 0 at Send.
+                        // Both are caught and logged below.
+                        using (MailMessage mail = new MailMessage(txtFirmaMailHesapAdi, txtCevapMailHesapAdi))
+                        {
+                            mail.Subject = baslik;
+                            mail.IsBodyHtml = true;
+                            mail.Body = icerik;
+                            if (ek != null)
+                            {
+                                mail.Attachments.Add(ek);
+                            }
+                            client.Send(mail);
+                        }
                     }
-                    client.Send(mail);
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    Log.Instance.Yaz(ex);
                 }
             }
         }

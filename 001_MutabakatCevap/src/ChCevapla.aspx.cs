@@ -67,13 +67,16 @@ namespace MutabakatCevap
                     Log.Instance.Yaz("OncedenCevaplanmissirket okunamadı.");
                 }
 
-                string connstr = "Persist Security Info=True;" +
-                                "User ID=" + prm1 + ";" +
-                                "password=" + prm2 + ";" +
-                                "Initial Catalog=" + sirket_ + ";" +
-                                "Data Source=" + server_ + ";" +
-                                "Current Language=Turkish;" +
-                                "Packet Size=4096";
+                string connstr = new SqlConnectionStringBuilder
+                {
+                    PersistSecurityInfo = true,
+                    UserID = prm1,
+                    Password = prm2,
+                    InitialCatalog = sirket_ ?? string.Empty,
+                    DataSource = server_ ?? string.Empty,
+                    CurrentLanguage = "Turkish",
+                    PacketSize = 4096
+                }.ConnectionString;
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
 
@@ -240,13 +243,16 @@ namespace MutabakatCevap
             try
             {
 
-                string connstr = "Persist Security Info=True;" +
-                                "User ID=" + prm1 + ";" +
-                                "password=" + prm2 + ";" +
-                                "Initial Catalog=" + Session["sirket"].ToString() + ";" +
-                                "Data Source=" + Session["server"].ToString() + ";" +
-                                "Current Language=Turkish;" +
-                                "Packet Size=4096";
+                string connstr = new SqlConnectionStringBuilder
+                {
+                    PersistSecurityInfo = true,
+                    UserID = prm1,
+                    Password = prm2,
+                    InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty,
+                    DataSource = Session["server"]?.ToString() ?? string.Empty,
+                    CurrentLanguage = "Turkish",
+                    PacketSize = 4096
+                }.ConnectionString;
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
 
@@ -281,7 +287,7 @@ namespace MutabakatCevap
                     }
                     catch (Exception ex)
                     {
-
+                        Log.Instance.Yaz(ex);
                     }
 
                     if (durum != "Mail Gonderildi")
@@ -364,13 +370,16 @@ namespace MutabakatCevap
             try
             {
 
-                string connstr = "Persist Security Info=True;" +
-                                "User ID=" + prm1 + ";" +
-                                "password=" + prm2 + ";" +
-                                "Initial Catalog=" + Session["sirket"].ToString() + ";" +
-                                "Data Source=" + Session["server"].ToString() + ";" +
-                                "Current Language=Turkish;" +
-                                "Packet Size=4096";
+                string connstr = new SqlConnectionStringBuilder
+                {
+                    PersistSecurityInfo = true,
+                    UserID = prm1,
+                    Password = prm2,
+                    InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty,
+                    DataSource = Session["server"]?.ToString() ?? string.Empty,
+                    CurrentLanguage = "Turkish",
+                    PacketSize = 4096
+                }.ConnectionString;
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
 
@@ -404,7 +413,7 @@ namespace MutabakatCevap
                     }
                     catch (Exception ex)
                     {
-
+                        Log.Instance.Yaz(ex);
                     }
 
                     if (durum != "Mail Gonderildi")
@@ -473,13 +482,16 @@ namespace MutabakatCevap
 
         protected void MailYolla(string baslik, string icerik)
         {
-            string connstr = "Persist Security Info=True;" +
-                                "User ID=" + prm1 + ";" +
-                                "password=" + prm2 + ";" +
-                                "Initial Catalog=" + Session["sirket"].ToString() + ";" +
-                                "Data Source=" + Session["server"].ToString() + ";" +
-                                "Current Language=Turkish;" +
-                                "Packet Size=4096";
+            string connstr = new SqlConnectionStringBuilder
+            {
+                PersistSecurityInfo = true,
+                UserID = prm1,
+                Password = prm2,
+                InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty,
+                DataSource = Session["server"]?.ToString() ?? string.Empty,
+                CurrentLanguage = "Turkish",
+                PacketSize = 4096
+            }.ConnectionString;
             using (SqlConnection conn = new SqlConnection(connstr))
             {
 
@@ -510,7 +522,7 @@ namespace MutabakatCevap
                 }
                 catch (Exception ex)
                 {
-
+                    Log.Instance.Yaz(ex);
                 }
 
                 // parametrelerden okunacak olan
@@ -539,11 +551,12 @@ namespace MutabakatCevap
                 }
                 catch (Exception ex)
                 {
+                    Log.Instance.Yaz(ex);
                 }
 
                 try
                 {
-                    var smtpClient = new SmtpClient
+                    using (var smtpClient = new SmtpClient
                     {
                         Host = host,
                         Port = port,
@@ -551,17 +564,19 @@ namespace MutabakatCevap
                         DeliveryMethod = SmtpDeliveryMethod.Network,
                         UseDefaultCredentials = false,
                         Credentials = new NetworkCredential(txtFirmaMailHesapAdi, txtFirmaMailHesapSifresi)
-                    };
-                    MailMessage mail = new MailMessage(txtFirmaMailHesapAdi, txtCevapMailHesapAdi);
-                    mail.Subject = baslik;
-                    mail.IsBodyHtml = true;
-                    mail.Body = icerik;
-                    smtpClient.Send(mail);
+                    })
+                    using (MailMessage mail = new MailMessage(txtFirmaMailHesapAdi, txtCevapMailHesapAdi))
+                    {
+                        mail.Subject = baslik;
+                        mail.IsBodyHtml = true;
+                        mail.Body = icerik;
+                        smtpClient.Send(mail);
+                    }
                 }
 
                 catch (Exception ex)
                 {
-
+                    Log.Instance.Yaz(ex);
                 }
 
             }

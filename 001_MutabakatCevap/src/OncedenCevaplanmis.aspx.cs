@@ -47,13 +47,16 @@ namespace MutabakatCevap
                     Log.Instance.Yaz("guid okunamadı.");
                 }
 
-                string connstr = "Persist Security Info=True;" +
-                                "User ID=" + prm1 + ";" +
-                                "password=" + prm2 + ";" +
-                                "Initial Catalog=" + sirket_ + ";" +
-                                "Data Source=" + server_ + ";" +
-                                "Current Language=Turkish;" +
-                                "Packet Size=4096";
+                string connstr = new SqlConnectionStringBuilder
+                {
+                    PersistSecurityInfo = true,
+                    UserID = prm1,
+                    Password = prm2,
+                    InitialCatalog = sirket_ ?? string.Empty,
+                    DataSource = server_ ?? string.Empty,
+                    CurrentLanguage = "Turkish",
+                    PacketSize = 4096
+                }.ConnectionString;
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
                     try
@@ -126,7 +129,7 @@ namespace MutabakatCevap
                     else
                     {
                         lblFirmaUnvani.Text = "Sayın : " + carikod;
-                        lblSatir1.Text = tarih + " tarihinde " + cevaplayan + " tarafından ilgili mutabakat formu cevaplanmıştır.";
+                        lblSatir1.Text = tarih + " tarihinde " + Server.HtmlEncode(cevaplayan) + " tarafından ilgili mutabakat formu cevaplanmıştır.";
                         lblSatir2.Text = "Kayıtlarımızda ilgili mutabakat " + durum + " olarak izlenmektedir.";
                         lblBaBelgeSayisi.Text = "Durumu hakkında sorunuz veya itirazınız var ise ";
                         lblBaBelgeTutari.Text = "Firmamız Muhasebe departmanı ile irtibata geçebilirsiniz.";

@@ -21,13 +21,16 @@ namespace MutabakatCevap
 
 
 
-                string connstr = "Persist Security Info=True;" +
-                                "User ID=" + prm1 + ";" +
-                                "password=" + prm2 + ";" +
-                                "Initial Catalog=" + Session["sirket"].ToString() + ";" +
-                                "Data Source=" + Session["server"].ToString() + ";" +
-                                "Current Language=Turkish;" +
-                                "Packet Size=4096";
+                string connstr = new SqlConnectionStringBuilder
+                {
+                    PersistSecurityInfo = true,
+                    UserID = prm1,
+                    Password = prm2,
+                    InitialCatalog = Session["sirket"]?.ToString() ?? string.Empty,
+                    DataSource = Session["server"]?.ToString() ?? string.Empty,
+                    CurrentLanguage = "Turkish",
+                    PacketSize = 4096
+                }.ConnectionString;
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
                     try
@@ -48,7 +51,7 @@ namespace MutabakatCevap
                     }
                     catch (Exception ex)
                     {
-
+                        Log.Instance.Yaz(ex);
                     }
 
                     try
@@ -61,7 +64,7 @@ namespace MutabakatCevap
                     }
                     catch (Exception ex)
                     {
-
+                        Log.Instance.Yaz(ex);
                     }
 
                     try
@@ -74,7 +77,7 @@ namespace MutabakatCevap
                     }
                     catch (Exception ex)
                     {
-
+                        Log.Instance.Yaz(ex);
                     }
                     try
                     {
@@ -86,7 +89,7 @@ namespace MutabakatCevap
                     }
                     catch (Exception ex)
                     {
-
+                        Log.Instance.Yaz(ex);
                     }
 
 
@@ -100,7 +103,7 @@ namespace MutabakatCevap
             }
 
             lblFirmaUnvani.Text = "Sayın : " + carikod;
-            lblSatir1.Text = tarih + " tarihinde " + cevaplayan + " tarafından ilgili mutabakat formu";
+            lblSatir1.Text = tarih + " tarihinde " + Server.HtmlEncode(cevaplayan) + " tarafından ilgili mutabakat formu";
             lblSatir2.Text = "Kayıtlarımıza " + durum + " olarak kaydedilmiştir.";
             lblBaBelgeSayisi.Text = "Durumu hakkında sorunuz veya itirazınız var ise ";
             lblBaBelgeTutari.Text = "Firmamız Muhasebe departmanı ile irtibata geçebilirsiniz.";

@@ -26,6 +26,10 @@ namespace MutabakatCevap
             {
                 GuidId = Request.QueryString["Id"];
                 server = SifreCoz(Request.QueryString["Id2"], Encoding.Unicode);
+                if (!ConfigurationManager.AppSettings["sunucular"].Split(';').Contains(server.Split(',')[0]))
+                {
+                    server = string.Empty;
+                }
                 sirket = SifreCoz(Request.QueryString["Id3"], Encoding.Unicode);
 
                 if (string.IsNullOrWhiteSpace(GuidId))
@@ -142,7 +146,7 @@ namespace MutabakatCevap
             {
                 Log.Instance.Yaz(ex);
             }
-            return Convert.ToBase64String(ms.ToArray());
+            return Convert.ToBase64String(ms?.ToArray() ?? new byte[0]);
 
         }
         public string Decrypt(string StringValue)
@@ -168,7 +172,7 @@ namespace MutabakatCevap
                 Log.Instance.Yaz(ex);
             }
             Encoding enc = Encoding.UTF8;
-            return enc.GetString(ms.ToArray());
+            return enc.GetString(ms?.ToArray() ?? new byte[0]);
         }
         public static string Sifrele(string input, Encoding encoding)
         {

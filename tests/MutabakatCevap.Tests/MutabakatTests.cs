@@ -8,7 +8,7 @@ namespace MutabakatCevap.Tests
     public class MutabakatTests
     {
         readonly Site site;
-        readonly string veritabani;
+        string veritabani;
 
         public MutabakatTests(Site site)
         {
@@ -21,13 +21,13 @@ namespace MutabakatCevap.Tests
             get { return veritabani.ToLowerInvariant() + "@firma.test"; }
         }
 
-        void Parametreler(int port, bool ekOnay = true)
+        void Parametreler(int port, bool ekOnay = true, string kullaniciAdi = "")
         {
             site.Ekle(veritabani, "_Lannezo_Mutabakat_Parametreler", new
             {
                 SubeKodu = 0, txtFirmaUnvani = "Firma A.Ş.", txtFirmaMailHesapAdi = "mutabakat@firma.test", txtFirmaMailHesapSifresi = "sifre",
                 txtFirmaSMTP = "127.0.0.1", txtFirmaSMTPPort = port.ToString(), txtSSL = false, txtCevapMailHesapAdi = Kime,
-                ce_BildirimMailiOnay = true, ce_BildirimMailEkineOnay = ekOnay
+                ce_BildirimMailiOnay = true, ce_BildirimMailEkineOnay = ekOnay, txtFirmaMailKullaniciAdi = kullaniciAdi
             });
         }
 
@@ -112,6 +112,17 @@ namespace MutabakatCevap.Tests
         }
 
         [Theory]
+        [InlineData("BaBs")]
+        [InlineData("Ch")]
+        public void OnayMailiAyriMailKullaniciAdiylaGirisYapar(string tur)
+        {
+            GirisIsteyenSmtp smtp = new GirisIsteyenSmtp();
+            Parametreler(smtp.Port, false, "mutabakat.kullanici");
+            Ac(Mutabakat(tur)).Tikla("btnOnayla", "Ayşe Yılmaz", "");
+            Assert.Equal(new[] { "mutabakat.kullanici" }, smtp.Kullanicilar);
+        }
+
+        [Theory]
         [InlineData("BaBs", "BaBs Mutabakatı Reddedildi")]
         [InlineData("Ch", "Cari Hesap Mutabakatı Reddedildi")]
         public void RedKaydedilirMailGonderilirSonucGosterilir(string tur, string konu)
@@ -142,11 +153,50 @@ namespace MutabakatCevap.Tests
             Assert.Equal(DateTime.Today.ToShortDateString() + " tarihinde Ayşe Yılmaz tarafından ilgili mutabakat formu cevaplanmıştır.", cevaplayan.Etiket("lblSatir1"));
             Assert.Equal("Kayıtlarımızda ilgili mutabakat Onaylandi olarak izlenmektedir.", cevaplayan.Etiket("lblSatir2"));
 
+            // The stored name is shown as text.
+            string guid = Guid.NewGuid().ToString();
+            site.Ekle(veritabani, "_Lannezo_Mutabakat_Log", new
+            {
+                Guid = guid, Tur = "BaBs", Durumu = "Onaylandi", CariAdi = "ÖRNEK TİCARET A.Ş.", Cevaplayan = "Ayşe Yılmaz <ayse@ornek.test>",
+                CevaplananTarih = new DateTime(2024, 6, 5)
+            });
+            Assert.Contains(" &lt;ayse@ornek.test&gt; tarafından", Ac(guid).Sayfa);
+
             // A link whose row is gone opens the current-account page; answering it leads here.
             Tarayici tarayici = Ac(Guid.NewGuid().ToString());
             tarayici.Tikla("btnOnayla", "Ali Kaya", "");
             Assert.Equal("/OncedenCevaplanmis.aspx", tarayici.Yol);
             Assert.Equal("Bilgiler okunamadı. Firma ile iletişime geçiniz.", tarayici.Etiket("lblFirmaUnvani"));
+        }
+
+        [Theory]
+        [InlineData("BaBs")]
+        [InlineData("Ch")]
+        public void OturumDusmusseCevapKaydedilmezVeBilgilerOkunamadiDenir(string tur)
+        {
+            string guid = Mutabakat(tur);
+            Tarayici tarayici = Ac(guid);
+            Tarayici oturumsuz = new Tarayici(site) { Yol = tarayici.Yol, Sayfa = tarayici.Sayfa };
+            oturumsuz.Tikla("btnOnayla", "Ayşe Yılmaz", "");
+
+            Assert.Equal("/OncedenCevaplanmis.aspx", oturumsuz.Yol);
+            Assert.Equal("Bilgiler okunamadı. Firma ile iletişime geçiniz.", oturumsuz.Etiket("lblFirmaUnvani"));
+            Assert.Equal("Mail Gonderildi", site.Oku(veritabani, "Durumu", guid));
+        }
+
+        [Theory]
+        [InlineData("BaBs")]
+        [InlineData("Ch")]
+        public void VeritabaniAdindaNoktaliVirgulOlanMutabakatGosterilirVeCevaplanir(string tur)
+        {
+            veritabani = site.VeritabaniOlustur("FIRMA;");
+            string guid = Mutabakat(tur);
+            Tarayici tarayici = Ac(guid);
+            Assert.Equal("Sayın : ÖRNEK TİCARET A.Ş.", tarayici.Etiket("lblFirmaUnvani"));
+            tarayici.Tikla("btnOnayla", "Ayşe Yılmaz", "");
+
+            Assert.Equal("Onaylandi", site.Oku(veritabani, "Durumu", guid));
+            Assert.Equal("Kayıtlarımıza Onaylandi olarak kaydedilmiştir.", tarayici.Etiket("lblSatir2"));
         }
 
         [Fact]

@@ -91,9 +91,9 @@ namespace MutabakatCevap.Tests
         }
 
         /// <summary>A new company database made from the schema, through SqlClient and the stand-in.</summary>
-        public string VeritabaniOlustur()
+        public string VeritabaniOlustur(string ad = "FIRMA")
         {
-            string ad = "FIRMA" + Interlocked.Increment(ref sayac);
+            ad += Interlocked.Increment(ref sayac);
             File.WriteAllBytes(Path.Combine(Veri, ad + ".sqlite"), new byte[0]);
             Calistir(ad, File.ReadAllText(Path.Combine(WebKoku, "App_Data", "Sema.sql")), new Dictionary<string, object>());
             return ad;
@@ -133,7 +133,7 @@ namespace MutabakatCevap.Tests
 
         string Baglanti(string veritabani)
         {
-            return "User ID=" + prm1 + ";Password=" + prm2 + ";Initial Catalog=" + veritabani + ";Data Source=127.0.0.1," + SqlPort;
+            return new SqlConnectionStringBuilder { UserID = prm1, Password = prm2, InitialCatalog = veritabani, DataSource = "127.0.0.1," + SqlPort }.ConnectionString;
         }
 
         /// <summary>The link of a reconciliation mail.</summary>
@@ -166,6 +166,62 @@ namespace MutabakatCevap.Tests
             string klasor = Path.Combine(Posta, "new");
             return Directory.Exists(klasor) ? Directory.GetFiles(klasor).Select(File.ReadAllText)
                 .Where(m => m.Contains("X-RcptTo: " + kime)).Select(m => new Mail(m)).ToArray() : new Mail[0];
+        }
+    }
+
+    /// <summary>An SMTP server that asks for AUTH LOGIN, as Mono's SmtpClient gives it, and keeps the user names.</summary>
+    public class GirisIsteyenSmtp
+    {
+        readonly TcpListener dinleyici = new TcpListener(IPAddress.Loopback, 0);
+        public readonly List<string> Kullanicilar = new List<string>();
+
+        public GirisIsteyenSmtp()
+        {
+            dinleyici.Start();
+            new Thread(Dinle) { IsBackground = true }.Start();
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)dinleyici.LocalEndpoint).Port; }
+        }
+
+        void Dinle()
+        {
+            using (TcpClient istemci = dinleyici.AcceptTcpClient())
+            {
+                StreamReader okuyucu = new StreamReader(istemci.GetStream());
+                StreamWriter yazici = new StreamWriter(istemci.GetStream()) { AutoFlush = true };
+                yazici.Write("220 test\r\n");
+                for (string satir = okuyucu.ReadLine(); satir != null && satir != "QUIT"; satir = okuyucu.ReadLine())
+                {
+                    if (satir.StartsWith("EHLO"))
+                    {
+                        yazici.Write("250-test\r\n250 AUTH LOGIN\r\n");
+                    }
+                    else if (satir == "AUTH LOGIN")
+                    {
+                        yazici.Write("334 VXNlcm5hbWU6\r\n");
+                        Kullanicilar.Add(Encoding.UTF8.GetString(Convert.FromBase64String(okuyucu.ReadLine())));
+                        yazici.Write("334 UGFzc3dvcmQ6\r\n");
+                        okuyucu.ReadLine();
+                        yazici.Write("235 ok\r\n");
+                    }
+                    else if (satir == "DATA")
+                    {
+                        yazici.Write("354 go\r\n");
+                        while (okuyucu.ReadLine() != ".")
+                        {
+                        }
+                        yazici.Write("250 ok\r\n");
+                    }
+                    else
+                    {
+                        yazici.Write("250 ok\r\n");
+                    }
+                }
+                yazici.Write("221 bye\r\n");
+            }
         }
     }
 

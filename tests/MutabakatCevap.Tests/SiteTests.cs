@@ -35,9 +35,18 @@ namespace MutabakatCevap.Tests
         public void BeklenmeyenHataHataSayfasiniGosterir()
         {
             Tarayici tarayici = new Tarayici(site);
-            tarayici.Ac("/BaBsCevapla.aspx");
+            tarayici.Ac("/Yok.aspx");
             Assert.Equal("/Hata.aspx", tarayici.Yol);
             Assert.Contains("Bir hata oluştu", tarayici.Sayfa);
+        }
+
+        [Fact]
+        public void SonucSayfasiOturumOlmadanDaAcilir()
+        {
+            Tarayici tarayici = new Tarayici(site);
+            tarayici.Ac("/Sonuc.aspx");
+            Assert.Equal("/Sonuc.aspx", tarayici.Yol);
+            Assert.Equal("Saygılarımızla.", tarayici.Etiket("lblBsBelgeTutari"));
         }
     }
 }
