@@ -4,7 +4,7 @@
 # Ports and folders may be set from the environment; Ctrl-C or SIGTERM stops them all.
 set -eu
 kok=$(cd "$(dirname "$0")/.." && pwd)
-web="$kok/001_MutabakatCevap/src"
+web="$kok/MutabakatCevap/src"
 WEB_PORT=${WEB_PORT:-8080} FCGI_PORT=${FCGI_PORT:-9000} SQL_PORT=${SQL_PORT:-14330} SMTP_PORT=${SMTP_PORT:-2525}
 CALISMA=${CALISMA:-$kok/.run}
 VERI=${VERI:-$CALISMA/veri}

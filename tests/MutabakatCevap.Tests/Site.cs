@@ -39,7 +39,7 @@ namespace MutabakatCevap.Tests
             {
                 Kok = Path.GetDirectoryName(Kok.TrimEnd('/'));
             }
-            WebKoku = Path.Combine(Kok, "001_MutabakatCevap", "src");
+            WebKoku = Path.Combine(Kok, "MutabakatCevap", "src");
             XElement[] ayarlar = XDocument.Load(Path.Combine(WebKoku, "Web.config")).Descendants("add").ToArray();
             prm1 = ayarlar.First(a => (string)a.Attribute("key") == "prm1").Attribute("value").Value;
             prm2 = ayarlar.First(a => (string)a.Attribute("key") == "prm2").Attribute("value").Value;
