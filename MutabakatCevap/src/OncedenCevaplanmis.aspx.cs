@@ -10,7 +10,7 @@ namespace MutabakatCevap
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            string carikod = "";
+            string unvan = "";
             string tarih = "";
             string cevaplayan = "";
             string durum = "";
@@ -72,7 +72,7 @@ namespace MutabakatCevap
                         using (SqlCommand query = new SqlCommand("select [CariAdi] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             query.Parameters.AddWithValue("@Guid", guid);
-                            carikod = (string)query.ExecuteScalar();
+                            unvan = (string)query.ExecuteScalar();
                         }
                     }
                     catch (Exception ex)
@@ -119,7 +119,7 @@ namespace MutabakatCevap
                     }
 
                     conn.Dispose();
-                    if (string.IsNullOrWhiteSpace(carikod) &&
+                    if (string.IsNullOrWhiteSpace(unvan) &&
                         string.IsNullOrWhiteSpace(tarih) &&
                         string.IsNullOrWhiteSpace(cevaplayan) &&
                         string.IsNullOrWhiteSpace(durum))
@@ -128,7 +128,7 @@ namespace MutabakatCevap
                     }
                     else
                     {
-                        lblFirmaUnvani.Text = "Sayın : " + carikod;
+                        lblFirmaUnvani.Text = "Sayın : " + unvan;
                         lblSatir1.Text = tarih + " tarihinde " + Server.HtmlEncode(cevaplayan) + " tarafından ilgili mutabakat formu cevaplanmıştır.";
                         lblSatir2.Text = "Kayıtlarımızda ilgili mutabakat " + durum + " olarak izlenmektedir.";
                         lblBaBelgeSayisi.Text = "Durumu hakkında sorunuz veya itirazınız var ise ";

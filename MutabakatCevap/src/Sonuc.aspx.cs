@@ -10,7 +10,7 @@ namespace MutabakatCevap
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            string carikod = "";
+            string unvan = "";
             string tarih = "";
             string cevaplayan = "";
             string durum = "";
@@ -46,7 +46,7 @@ namespace MutabakatCevap
                         using (SqlCommand query = new SqlCommand("select [CariAdi] from [_Lannezo_Mutabakat_Log]  where Guid=@Guid", conn))
                         {
                             query.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
-                            carikod = (string)query.ExecuteScalar();
+                            unvan = (string)query.ExecuteScalar();
                         }
                     }
                     catch (Exception ex)
@@ -102,7 +102,7 @@ namespace MutabakatCevap
                 Log.Instance.Yaz(ex);
             }
 
-            lblFirmaUnvani.Text = "Sayın : " + carikod;
+            lblFirmaUnvani.Text = "Sayın : " + unvan;
             lblSatir1.Text = tarih + " tarihinde " + Server.HtmlEncode(cevaplayan) + " tarafından ilgili mutabakat formu";
             lblSatir2.Text = "Kayıtlarımıza " + durum + " olarak kaydedilmiştir.";
             lblBaBelgeSayisi.Text = "Durumu hakkında sorunuz veya itirazınız var ise ";
