@@ -345,7 +345,7 @@ namespace MutabakatCevap
                         komut.Parameters.AddWithValue("@CevaplayanIP", GetIPAddress());
                         komut.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
 
-                        int ret = komut.ExecuteNonQuery();
+                        komut.ExecuteNonQuery();
 
                         #region Logo Mail Sistemi
                         if (ce_BildirimMailiOnay)
@@ -465,7 +465,7 @@ namespace MutabakatCevap
                         komut.Parameters.AddWithValue("@CevaplayanIP", GetIPAddress());
                         komut.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
 
-                        int ret = komut.ExecuteNonQuery();
+                        komut.ExecuteNonQuery();
 
                         // Unlike approval, a rejection mail is always attempted, without
                         // attachment and regardless of ce_BildirimMailiOnay.
@@ -593,7 +593,7 @@ namespace MutabakatCevap
                         }
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     Log.Instance.Yaz(ex);
                 }

@@ -35,10 +35,8 @@ namespace MutabakatCevap
         {
             string tarih = "";
             string olusturmatarihi = "";
-            decimal tutarBorc;
-            tutarBorc = 0;
-            decimal tutarAlacak;
-            tutarAlacak = 0;
+            decimal tutarBorc = 0;
+            decimal tutarAlacak = 0;
             string tutarsonuc = "";
             string unvan = "";
             string server_ = "";
@@ -310,7 +308,7 @@ namespace MutabakatCevap
                         query.Parameters.AddWithValue("@CevaplayanIP", GetIPAddress());
                         query.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
 
-                        int rec = query.ExecuteNonQuery();
+                        query.ExecuteNonQuery();
 
                         if (ce_BildirimMailiOnay)
                         {
@@ -436,7 +434,7 @@ namespace MutabakatCevap
                         query.Parameters.AddWithValue("@CevaplayanIP", GetIPAddress());
                         query.Parameters.AddWithValue("@Guid", Session["GuidId"].ToString());
 
-                        int rec = query.ExecuteNonQuery();
+                        query.ExecuteNonQuery();
 
                         string mesajinnen = (gtarih.ToString("dd MMMM yyyy", turkce)) + " tarihinde göndermiş olduğunuz " + ReplaceToOriginal(carikod) + " cari kodlu " + ReplaceToOriginal(cariad) + " adlı cariye ait <br/>"
                             + (yazildigitarih.ToString("MMMM yyyy", turkce)) + " dönemine ait Cari Hesap Mutabakatı cevaplanmıştır.<br/><br/>"
@@ -464,7 +462,7 @@ namespace MutabakatCevap
 
         protected string GetIPAddress()
         {
-            System.Web.HttpContext context = System.Web.HttpContext.Current;
+            HttpContext context = HttpContext.Current;
             string ipAddress = context.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
 
 

@@ -132,9 +132,8 @@ namespace MutabakatCevap
             MemoryStream ms = null;
             try
             {
-                string sourceString = "KEY_HERE";
-                key = System.Text.Encoding.UTF8.GetBytes(sourceString);
-                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(StringValue);
+                key = Encoding.UTF8.GetBytes("KEY_HERE");
+                byte[] buffer = Encoding.UTF8.GetBytes(StringValue);
                 DESCryptoServiceProvider des = new DESCryptoServiceProvider();
                 ICryptoTransform desencrypt = des.CreateEncryptor(key, iv);
                 ms = new MemoryStream();
@@ -156,10 +155,8 @@ namespace MutabakatCevap
             MemoryStream ms = null;
             try
             {
-                string sourceString = "KEY_HERE";
-                key = Encoding.UTF8.GetBytes(sourceString);
-                byte[] buffer = new byte[StringValue.Length];
-                buffer = Convert.FromBase64String(StringValue);
+                key = Encoding.UTF8.GetBytes("KEY_HERE");
+                byte[] buffer = Convert.FromBase64String(StringValue);
                 DESCryptoServiceProvider des = new DESCryptoServiceProvider();
                 ICryptoTransform desencrypt = des.CreateDecryptor(key, iv);
                 ms = new MemoryStream();
@@ -171,8 +168,7 @@ namespace MutabakatCevap
             {
                 Log.Instance.Yaz(ex);
             }
-            Encoding enc = Encoding.UTF8;
-            return enc.GetString(ms?.ToArray() ?? new byte[0]);
+            return Encoding.UTF8.GetString(ms?.ToArray() ?? new byte[0]);
         }
         public static string Sifrele(string input, Encoding encoding)
         {
